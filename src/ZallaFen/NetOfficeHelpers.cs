@@ -996,7 +996,7 @@ namespace ZallaFen
                     // "Tools".
                     string _componentName = Routines.FileName(_modulename, false);
                     string _extension = Routines.FileExtension(_modulename);
-                    if (ModuleExists(_settings, _modulename) == false)
+                    if (ModuleExists(_settings, _componentName) == false)
                     {
                         NetOffice.VBIDEApi.VBComponent comp = null;
                         if (_extension == "bas")

@@ -275,11 +275,11 @@ namespace LorbeLia.Forms
                         this._clsSettings.IniFileHandler.Write(ZallaFen.IniFileHandler.enuExHandling.exWriteRead);
                         this._clsSettings.IniFileHandler.Read(strPath, ZallaFen.IniFileHandler.enuExHandling.exWriteRead);
 
-                        string strTargetINI = Routines.AddSlashToPath(this._clsSettings.AddInPath,true) + "BelmeTo.ini";
+                        string strTargetINI = Routines.AddSlashToPath(this._clsSettings.AddInPath,true) + LorbeLia._iniFile + ".ini";
 
-                        // Copying the ini onto itself would fail, so the copy to BelmeTo.ini in
-                        // AddInPath only happens when the active ini is a different file; any old
-                        // default is deleted first because File.Copy does not overwrite.
+                        // Copying the ini onto itself would fail, so the copy to the shared default
+                        // ini in AddInPath only happens when the active ini is a different file; any
+                        // old default is deleted first because File.Copy does not overwrite.
                         if (strPath != strTargetINI)
                         {
                             if (File.Exists(strTargetINI))

@@ -4,7 +4,6 @@ using ZallaFen.VBE;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using BRINENOR.IO;
 using NetOffice.VBIDEApi;
 using System.Text.RegularExpressions;
 
