@@ -25,12 +25,13 @@ namespace OutlookHost
         {
             _vbe = vbe;
             Text = "Microsoft Visual Basic for Applications - VBAProject";
-            Size = new Size(1000, 650);
+            StartPosition = FormStartPosition.Manual;
+            Bounds = new Rectangle(0, 0, 960, 700);
             Controls.Add(_code);
             Controls.Add(_modules);
             Controls.Add(_bars);
             _code.ContextMenuStrip = new ContextMenuStrip();
-            _code.ContextMenuStrip.Opening += (s, e) => { PushSelection(); FillMenu(_code.ContextMenuStrip.Items, _vbe.CommandBars["Code Window"]); };
+            _code.ContextMenuStrip.Opening += (s, e) => { PushSelection(); FillMenu(_code.ContextMenuStrip.Items, _vbe.CommandBars["Code Window"], true); };
             _code.KeyUp += (s, e) => PushSelection();
             _code.MouseUp += (s, e) => PushSelection();
             _code.TextChanged += (s, e) => WriteBack();
@@ -103,24 +104,26 @@ namespace OutlookHost
             std.Items.Add("Speichern", null, (s, e) => { foreach (VBComponent c in _vbe.ActiveVBProject.VBComponents) { c.Save(); } });
             foreach (CommandBar bar in bars)
             {
-                ToolStrip strip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+                ToolStrip strip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden, LayoutStyle = ToolStripLayoutStyle.Flow };
                 strip.Items.Add(new ToolStripLabel(bar.Name + ":") { ForeColor = Color.Gray });
-                FillMenu(strip.Items, bar);
+                FillMenu(strip.Items, bar, false);
                 _bars.Controls.Add(strip);
             }
             _bars.Controls.Add(std);
         }
 
-        private void FillMenu(ToolStripItemCollection items, CommandBar bar)
+        private void FillMenu(ToolStripItemCollection items, CommandBar bar, bool menu)
         {
-            items.RemoveByKey("cmd");
+            if (menu)
+            {
+                items.Clear();
+            }
             foreach (CommandBarControl ctl in bar?.Controls ?? Enumerable.Empty<CommandBarControl>())
             {
                 CommandBarButton button = new CommandBarButton(ctl, ctl.UnderlyingObject);
-                ToolStripItem item = items is ToolStripItemCollection && items.Owner is ContextMenuStrip
+                ToolStripItem item = menu
                     ? new ToolStripMenuItem(button.Caption) { ShortcutKeyDisplayString = button.ShortcutText }
                     : new ToolStripButton(button.Caption) { ToolTipText = button.Caption + (button.ShortcutText == "" ? "" : " (" + button.ShortcutText + ")") };
-                item.Name = "cmd";
                 item.Click += (s, e) => { PushSelection(); button.Execute(); };
                 items.Add(item);
             }
@@ -133,7 +136,7 @@ namespace OutlookHost
             {
                 return;
             }
-            int start = _code.SelectionStart, end = start + _code.SelectionLength;
+            int start = _code.SelectionStart, end = start + _code.SelectedText.Length;
             string text = _code.Text;
             _vbe.ActiveCodePane.SetSelection(Line(text, start), Column(text, start), Line(text, end), Column(text, end));
         }
@@ -166,7 +169,7 @@ namespace OutlookHost
 
         private static int Column(string text, int index)
         {
-            return index - (text.LastIndexOf('\n', Math.Max(0, index - 1)) + 1) + 1 - (index > 0 && text[index - 1] == '\n' ? 0 : 0);
+            return index - (index == 0 ? 0 : text.LastIndexOf('\n', index - 1) + 1) + 1;
         }
 
         private int Index(int line, int column)

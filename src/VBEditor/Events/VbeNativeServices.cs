@@ -16,7 +16,7 @@ namespace VBEditor.Events
 
         private LorbeLia.Setting _settings;
         private MainWindowHook _mainWindowHook;
-        private Dictionary<string, bool> _savedStates = new Dictionary<string, bool>();
+        private Dictionary<string, string> _savedCode = new Dictionary<string, string>();
 
         public static event EventHandler<VBEWindowStatusEventArgs> VBEWindowStatusChanged;
         public static event EventHandler<VBEModuleStatusEventArgs> VBEModuleStatusChanged;
@@ -28,7 +28,7 @@ namespace VBEditor.Events
 
         public void HookAllEvents()
         {
-            CheckSavedStates(false);
+            CheckSavedModules(false);
 
             _mainWindowHook = new MainWindowHook(this);
             _mainWindowHook.AssignHandle(new IntPtr(_settings.VBE.MainWindow.HWnd));
@@ -52,7 +52,7 @@ namespace VBEditor.Events
 
                 VBEWindowStatusChanged?.Invoke(this, new VBEWindowStatusEventArgs(bIsActive));
 
-                CheckSavedStates(true);
+                CheckSavedModules(true);
             }
             catch (Exception ex)
             {
@@ -61,10 +61,12 @@ namespace VBEditor.Events
         }
 
         /// <summary>
-        /// Remembers every component's Saved flag; with bRaiseEvents each component that turned
-        /// from unsaved to saved since the last look raises VBEModuleStatusChanged.
+        /// Remembers the code of every saved component; with bRaiseEvents each saved component
+        /// whose code differs from the code seen last (or that is new) raises
+        /// VBEModuleStatusChanged. The code is compared as well as the Saved flag because a
+        /// module can be changed and saved while the editor stays active, between two messages.
         /// </summary>
-        private void CheckSavedStates(bool bRaiseEvents)
+        private void CheckSavedModules(bool bRaiseEvents)
         {
             if (_settings.VBE.ActiveVBProject == null)
             {
@@ -73,15 +75,21 @@ namespace VBEditor.Events
 
             foreach (VBComponent component in _settings.VBE.ActiveVBProject.VBComponents)
             {
-                bool bWasSaved = true;
-                bool bIsSaved = component.Saved;
+                if (bRaiseEvents == true && component.Saved == false)
+                {
+                    continue;
+                }
 
-                if (bRaiseEvents == true && _savedStates.TryGetValue(component.Name, out bWasSaved) == true && bWasSaved == false && bIsSaved == true)
+                CodeModule codeModule = component.CodeModule;
+                string sCode = codeModule.CountOfLines > 0 ? codeModule.Lines(1, codeModule.CountOfLines) : "";
+                string sLastCode;
+
+                if (bRaiseEvents == true && (_savedCode.TryGetValue(component.Name, out sLastCode) == false || sLastCode != sCode))
                 {
                     VBEModuleStatusChanged?.Invoke(this, new VBEModuleStatusEventArgs(component.Name));
                 }
 
-                _savedStates[component.Name] = bIsSaved;
+                _savedCode[component.Name] = sCode;
             }
         }
 
