@@ -20,7 +20,7 @@ namespace OutlookHost
             NetOffice.OutlookApi.Application app = StandInOutlook.Create(args.Where(a => a != mailFile), mailFile == null ? "" : File.ReadAllText(mailFile));
 
             VbeWindow vbeWindow = new VbeWindow(app.VBE);
-            vbeWindow.CreateControl(); // the add-in hooks the editor's window handle at startup
+            IntPtr vbeHandle = vbeWindow.Handle; // the add-in hooks the editor's window handle at startup
 
             LorbeLia.LorbeLia addIn = new LorbeLia.LorbeLia();
             Array custom = new object[0];
@@ -29,6 +29,8 @@ namespace OutlookHost
 
             new MailWindow(StandInOutlook.GetDocument(app), addIn, app.Inspector).Show();
             vbeWindow.RefreshAll();
+            // Ctrl+C closes the host as Outlook closes: the add-in is shut down and saves its settings.
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; vbeWindow.BeginInvoke(new Action(Application.Exit)); };
             Application.Run(vbeWindow);
 
             addIn.OnBeginShutdown(ref custom);
