@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using LorbeLia;
@@ -103,11 +103,13 @@ namespace AddInTests
         {
             h.S.OpenAIApiKey = "bad-key";
             h.Select("Module1", 5);
-            var texts = Dismiss(() =>
-            {
-                h.Click("VBE_BarButton_Complete_Code");
-            }, 10000);
-            Assert.Contains(texts, t => t.Contains("401") && t.Contains("Incorrect API key"));
+            h.Click("VBE_BarButton_Complete_Code");
+
+            // The add-in shows the error from the worker thread that got the answer.
+            string text = AnswerWorkerMessageBox();
+            Assert.Contains("401", text);
+            Assert.Contains("Incorrect API key", text);
+            Assert.True(Pump(() => !Ctl<ProgressBar>(Form<frmCodeCompletion>("frmCodeCompletion"), "progressBar").Visible));
         });
 
         [Fact]
@@ -252,6 +254,13 @@ namespace AddInTests
             Assert.Equal("Erklärung", h.Vbe.CommandBars[Setting.AddInBarName].Controls.Single(c => c.Tag == "VBE_BarButton_Explain_Code").Caption);
             Assert.Equal("Code vervollständigen", translated.Translate("VBE_BarButton_Complete_Code", "x"));
             Assert.Contains("label=\"Schöner\"", File.ReadAllText(Path.Combine(h.Dir, "Custom_Deutsch_1.xml"), Encoding.GetEncoding(1252)));
+
+            // A text action takes its prompt from the language file, followed by the selection.
+            translated.OpenAIStreamResults = false;
+            h.SelectText("Das Angebot ist gut.");
+            AddInHelpers.DoOpenAITextAction("TextImprove", translated);
+            Assert.Contains("verbesserten Text: Das Angebot ist gut.", translated.OpenAIClient.Requests.Last());
+            Assert.Contains("Antwort. **Überarbeitet:** Das Angebot ist sehr gut.\r", h.Doc.Content.Text);
             translated.LogFileHandler?.Dispose();
         });
 
@@ -304,18 +313,41 @@ namespace AddInTests
         }, false);
 
         [Fact]
-        public void Completion_sends_the_called_procedures_of_other_modules_from_the_index() => Run(h =>
+        public void The_index_built_when_the_editor_gets_active_and_renewed_on_save_gives_completion_its_context() => Run(h =>
         {
-            h.S.OpenAI_UseCodeContext = true;
-            h.S.LoadVBEEnvironment();
-            Assert.True(Pump(() => h.S.VBEEnvironment.IsLoaded));
-            h.Select("Module1", 5);
-            h.Click("VBE_BarButton_Complete_Code");
+            // Window activation needs a window manager.
+            Process wm = Process.Start(new ProcessStartInfo("openbox") { UseShellExecute = false, RedirectStandardError = true });
+            try
+            {
+                Pump(() => false, 500);
+                Form other = new Form(), editor = new Form { Text = "Microsoft Visual Basic for Applications" };
+                other.Show();
+                editor.Show();
+                h.Vbe.MainWindow.HWnd = (int)editor.Handle;
+                h.S.StartVBEServices();
+                h.S.OpenAI_UseCodeContext = true;
+                editor.Activate();
+                Assert.True(Pump(() => h.S.IsVBEActive && h.S.VBEEnvironment?.IsLoaded == true), "no index after activation");
 
-            string request = Completion().CurrentTask.Client.Requests.Single();
-            Assert.Contains("Zur Orientierung folgt der Code der Prozeduren", request);
-            Assert.Contains("GetRate = 1.19", request);
-            Assert.DoesNotContain("Secret = 42", request);
+                NetOffice.VBIDEApi.VBComponent rates = h.Vbe.ActiveVBProject.VBComponents["Rates"];
+                rates.CodeModule.DeleteLines(4);
+                rates.CodeModule.InsertLines(4, "    GetRate = 1.07");
+                rates.Save();
+                other.Activate();
+                Assert.True(Pump(() => h.S.VBEEnvironment.GetModuleByName("Rates")?.GetProcedure("GetRate").ProcCode.Contains("1.07") == true), "index not renewed");
+
+                h.Select("Module1", 5);
+                h.Click("VBE_BarButton_Complete_Code");
+                string request = Completion().CurrentTask.Client.Requests.Single();
+                Assert.Contains("Zur Orientierung folgt der Code der Prozeduren", request);
+                Assert.Contains("GetRate = 1.07", request);
+                Assert.DoesNotContain("Secret = 42", request);
+            }
+            finally
+            {
+                wm.Kill();
+                wm.WaitForExit();
+            }
         });
 
         [Fact]

@@ -37,12 +37,14 @@ namespace AddInTests
         public const string Mail = "Hallo Herr Maier,\r\n\r\ndanke für die Antwort. Das Angebot ist gut.\r\n\r\nGruß\r\nAnna";
         public static readonly string TrialKey = LorbeLia.LorbeLia._addinRegistryKey + LorbeLia.LorbeLia._progId;
 
+        private static readonly FieldInfo MessageText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
         private static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
         private static readonly OpenAIServer.ChatServer _server;
 
         public readonly string Dir;
         public readonly NetOffice.OutlookApi.Application App;
         public Setting S;
+        private LorbeLia.LorbeLia _addIn;
 
         static Host()
         {
@@ -134,8 +136,6 @@ namespace AddInTests
             _addIn = addIn;
             return addIn;
         }
-
-        private LorbeLia.LorbeLia _addIn;
 
         public VBE Vbe { get { return OutlookHost.StandInOutlook.GetVBE(App); } }
         public NetOffice.WordApi.Document Doc { get { return OutlookHost.StandInOutlook.GetDocument(App); } }
@@ -238,14 +238,13 @@ namespace AddInTests
         public static List<string> Dismiss(Action action, int wait = 200)
         {
             List<string> texts = new List<string>();
-            FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
             using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 timer.Tick += delegate
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                     {
-                        texts.Add((string)text.GetValue(f));
+                        texts.Add((string)MessageText.GetValue(f));
                         f.DialogResult = DialogResult.No;
                         f.Close();
                     }
@@ -255,6 +254,29 @@ namespace AddInTests
                 Pump(() => texts.Count > 0, wait);
             }
             return texts;
+        }
+
+        /// <summary>Waits, without pumping this thread, for a message box that a worker thread shows,
+        /// answers it on that thread and returns its text.</summary>
+        public static string AnswerWorkerMessageBox()
+        {
+            Form box = null;
+            SpinWait.SpinUntil(() =>
+            {
+                try
+                {
+                    box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                return box != null;
+            }, 10000);
+            Assert.True(box != null, "no message box");
+            string text = (string)MessageText.GetValue(box);
+            box.BeginInvoke((MethodInvoker)delegate { box.DialogResult = DialogResult.No; box.Close(); });
+            Assert.True(SpinWait.SpinUntil(() => !box.Visible, 10000));
+            return text;
         }
 
         public void Dispose()

@@ -95,7 +95,7 @@ namespace ZallaFen
             if (_keyLines.TryGetValue(key, out index) == true)
             {
                 string line = _lines[index];
-                return line.Substring(line.IndexOf('=') + 1).Trim();
+                return line.Substring(line.IndexOf('=') + 1).TrimStart();
             }
 
             return defaultValue;

@@ -101,8 +101,6 @@ namespace NetOffice.VBIDEApi
         internal List<VBComponent> Items { get { return ((VBComponents)UnderlyingObject)._items; } }
         internal VBE VBE { get { return ((VBProject)((VBComponents)UnderlyingObject).ParentObject).VBE; } }
 
-        public int Count { get { lock (Items) { return Items.Count; } } }
-
         /// <summary>By name or 1-based index; an unknown name throws, as in the VBE.</summary>
         public VBComponent this[object index]
         {
@@ -404,17 +402,13 @@ namespace NetOffice.VBIDEApi
 
         private List<Reference> Items { get { return ((References)UnderlyingObject)._items; } }
 
-        /// <summary>By name or 1-based index; an unknown name throws.</summary>
+        /// <summary>By name; an unknown name throws.</summary>
         public Reference this[object index]
         {
             get
             {
                 lock (Items)
                 {
-                    if (index is int i)
-                    {
-                        return Items[i - 1];
-                    }
                     return Items.Find(r => string.Equals(r.Name, index as string, StringComparison.OrdinalIgnoreCase))
                         ?? throw new ArgumentException("Subscript out of range: no reference named '" + index + "'", nameof(index));
                 }

@@ -78,9 +78,12 @@ namespace OutlookHost
                 if (Normal(_code.Text) != Normal(code))
                 {
                     _code.Text = code;
-                    pane.GetSelection(out int sl, out int sc, out int el, out int ec);
-                    int start = Index(sl, sc);
-                    _code.Select(start, Math.Max(0, Index(el, ec) - start));
+                    if (pane != null)
+                    {
+                        pane.GetSelection(out int sl, out int sc, out int el, out int ec);
+                        int start = Index(sl, sc);
+                        _code.Select(start, Math.Max(0, Index(el, ec) - start));
+                    }
                 }
                 RefreshBars();
             }
