@@ -1,3 +1,4 @@
+// Host example, standing in for Outlook's mail inspector: the Word document of the mail and the add-in's ribbon buttons.
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,3 +1,4 @@
+// Host example, standing in for Outlook loading the add-in: builds the stand-in Outlook, connects the add-in, shows its windows.
 using System;
 using System.IO;
 using System.Linq;

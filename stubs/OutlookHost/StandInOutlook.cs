@@ -1,3 +1,4 @@
+// Host example, standing in for Outlook's data: builds the stand-in Outlook with a VBA project from .bas/.cls files and a mail.
 using System.Collections.Generic;
 using System.IO;
 using System.Text;

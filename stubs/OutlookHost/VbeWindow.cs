@@ -1,3 +1,4 @@
+// Host example, standing in for Outlook's VBA editor window: code pane, module list, command bars as toolbars, save.
 using System;
 using System.Drawing;
 using System.Linq;
