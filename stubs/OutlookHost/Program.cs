@@ -30,8 +30,8 @@ namespace OutlookHost
 
             new MailWindow(StandInOutlook.GetDocument(app), addIn, app.Inspector).Show();
             vbeWindow.RefreshAll();
-            // Ctrl+C closes the host as Outlook closes: the add-in is shut down and saves its settings.
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; vbeWindow.BeginInvoke(new Action(Application.Exit)); };
+            // Enter in the terminal closes the host as Outlook closes: the add-in is shut down and saves its settings.
+            new System.Threading.Thread(() => { if (Console.ReadLine() != null) vbeWindow.BeginInvoke(new Action(Application.Exit)); }) { IsBackground = true }.Start();
             Application.Run(vbeWindow);
 
             addIn.OnBeginShutdown(ref custom);
