@@ -62,6 +62,7 @@ namespace AddInTests
             h.S.OpenAIApiKey = "sk-test";
             h.Click("VBE_BarButton_SDOpenAI_Chat");
             SDOpenAI.frmOpenAI f = Form<SDOpenAI.frmOpenAI>("frmOpenAI");
+            Assert.StartsWith("Sie: ' Sums up the order" + Environment.NewLine + "Public Function Total(price As Double", Ctl<TextBox>(f, "txtHistory").Text);
             Ctl<TextBox>(f, "txtInput").Text = "Hallo, was macht der Code?";
             Ctl<Button>(f, "btnSend").PerformClick();
 

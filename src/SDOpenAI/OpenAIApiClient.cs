@@ -60,6 +60,12 @@ namespace SDOpenAI
             }
         }
 
+        /// <summary>The texts of the user messages the conversation holds, in order.</summary>
+        internal IEnumerable<string> Prompts
+        {
+            get { return _messages.Where(m => (string)m["role"] == "user").Select(m => (string)m["content"]); }
+        }
+
         public void InsertPrompt(string prompt)
         {
             _messages.Add(Message("user", prompt));

@@ -71,6 +71,11 @@ namespace SDOpenAI
                 Text = _settings.Translate(Name + "_Text", Text);
                 _settings.Translate(btnSend, Name);
             }
+            // The prompts the conversation starts with, such as the selected code, are shown as sent ones.
+            foreach (string prompt in Client.Prompts)
+            {
+                AppendText((txtHistory.TextLength > 0 ? Environment.NewLine + Environment.NewLine : "") + "Sie: " + prompt);
+            }
         }
 
         private void frmOpenAI_FormClosing(object sender, FormClosingEventArgs e)

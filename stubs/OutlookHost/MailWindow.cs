@@ -62,25 +62,31 @@ namespace OutlookHost
             RefreshBody();
         }
 
-        /// <summary>Shows the document's text with its bold and size, and its selection.</summary>
+        /// <summary>Shows the document's text with its bold and size, and its selection, read under the
+        /// document's lock so that a change from a worker thread can't come in between.</summary>
         public void RefreshBody()
         {
             _updating = true;
             try
             {
-                string text = _doc.Content.Text;
-                _body.Text = text.Replace('\r', '\n');
-                for (int start = 0, i = 1; i <= text.Length; i++)
+                lock (_doc.UnderlyingObject)
                 {
-                    if (i == text.Length || _doc.Bold(i) != _doc.Bold(start) || _doc.Size(i) != _doc.Size(start))
+                    string text = _doc.Content.Text;
+                    // Mono's RichTextBox keeps a stale caret across a new Text, and SelectionFont then throws.
+                    _body.Select(0, 0);
+                    _body.Text = text.Replace('\r', '\n');
+                    for (int start = 0, i = 1; i <= text.Length; i++)
                     {
-                        _body.Select(start, i - start);
-                        _body.SelectionFont = new Font(_body.Font.FontFamily, _doc.Size(start), _doc.Bold(start) ? FontStyle.Bold : FontStyle.Regular);
-                        start = i;
+                        if (i == text.Length || _doc.Bold(i) != _doc.Bold(start) || _doc.Size(i) != _doc.Size(start))
+                        {
+                            _body.Select(start, i - start);
+                            _body.SelectionFont = new Font(_body.Font.FontFamily, _doc.Size(start), _doc.Bold(start) ? FontStyle.Bold : FontStyle.Regular);
+                            start = i;
+                        }
                     }
+                    NetOffice.WordApi.Selection sel = _doc.Application.Selection;
+                    _body.Select(sel.Start, sel.End - sel.Start);
                 }
-                NetOffice.WordApi.Selection sel = _doc.Application.Selection;
-                _body.Select(sel.Start, sel.End - sel.Start);
             }
             finally
             {
