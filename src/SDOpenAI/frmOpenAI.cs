@@ -74,7 +74,7 @@ namespace SDOpenAI
             // The prompts the conversation starts with, such as the selected code, are shown as sent ones.
             foreach (string prompt in Client.Prompts)
             {
-                AppendText((txtHistory.TextLength > 0 ? Environment.NewLine + Environment.NewLine : "") + "Sie: " + prompt);
+                ShowPrompt(prompt);
             }
         }
 
@@ -95,7 +95,8 @@ namespace SDOpenAI
 
         private void Send(string prompt)
         {
-            AppendText((txtHistory.TextLength > 0 ? Environment.NewLine + Environment.NewLine : "") + "Sie: " + prompt + Environment.NewLine + Environment.NewLine + "OpenAI: ");
+            ShowPrompt(prompt);
+            AppendText(Environment.NewLine + Environment.NewLine + "OpenAI: ");
             btnSend.Enabled = false;
             Client.UseStream = _streamResults;
 
@@ -131,6 +132,11 @@ namespace SDOpenAI
             }
             btnSend.Enabled = true;
             txtInput.Focus();
+        }
+
+        private void ShowPrompt(string prompt)
+        {
+            AppendText((txtHistory.TextLength > 0 ? Environment.NewLine + Environment.NewLine : "") + "Sie: " + prompt);
         }
 
         private void AppendText(string text)
