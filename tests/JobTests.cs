@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -33,6 +34,13 @@ namespace AddInTests
             Assert.Equal(new[] { "VBE_ContextMenu_BarButton_Explain_Code", "VBE_ContextMenu_BarButton_Complete_Code", "VBE_ContextMenu_BarButton_Optimize_Code" },
                 h.Vbe.CommandBars["Code Window"].Controls.Select(c => c.Tag));
             Assert.Equal("Code erklären", h.Vbe.CommandBars[Setting.AddInBarName].Controls.Single(c => c.Tag == "VBE_BarButton_Explain_Code").Caption);
+
+            // A bar that is gone comes back when the editor gets active, and the hot keys keep one handler.
+            ZallaFen.NetOfficeHelpers.DeleteBar(addIn.Settings, Setting.AddInBarName);
+            addIn.Settings.CheckVBEGui();
+            Assert.Equal(BarTags, h.Vbe.CommandBars[Setting.AddInBarName].Controls.Select(c => c.Tag));
+            Delegate hotKeyHandlers = (Delegate)typeof(ZallaFen.HotKeyManager).GetField("HotKeyPressed", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Assert.Single(hotKeyHandlers.GetInvocationList(), d => d.Target == addIn.Settings);
 
             // Every ribbon button calls a callback of the add-in class; text actions name a prompt.
             XElement[] buttons = XDocument.Parse(addIn.GetCustomUI("Microsoft.Outlook.Mail.Compose")).Descendants().Where(e => e.Name.LocalName == "button").ToArray();
@@ -361,6 +369,10 @@ namespace AddInTests
 
             Assert.Equal(Host.Mail.Replace("\r\n", "\r").Replace("Das Angebot ist gut.", "**Überarbeitet:** Das Angebot ist sehr gut."), h.Doc.Content.Text);
             Assert.Contains("Verbessere Stil und Verständlichkeit des folgenden Textes und antworte nur mit dem verbesserten Text: Das Angebot ist gut.", h.S.OpenAIClient.Requests.Last());
+
+            // A context separator with nothing before it still sends the prompt and closes the wait window.
+            Assert.Contains("Das Angebot ist sehr gut.", h.S.GetOpenAICompletitionTask("||**||Das Angebot ist gut."));
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is ZallaFen.frmWaitForm);
         });
 
         [Fact]
@@ -377,6 +389,7 @@ namespace AddInTests
             Assert.All(Enumerable.Range(bold, "Überarbeitet:".Length), i => Assert.True(h.Doc.Bold(i)));
             Assert.False(h.Doc.Bold(bold + "Überarbeitet:".Length + 1));
             Assert.False(h.Doc.Bold(0));
+            Assert.Equal(h.Doc.Size(0), h.Doc.Size(bold));
         });
 
         [Fact]

@@ -40,8 +40,15 @@ namespace AddInTests
         [InlineData("Module1", 11, true, 9, 11)]
         [InlineData("Rates", 4, true, 2, 4)]
         [InlineData("Module1", 1, true, -1, -1)]
-        public void The_procedure_around_a_position_is_found_with_its_comments(string module, int line, bool comments, int start, int end) => Run(h =>
+        [InlineData("Module1", 8, true, 2, 7)]
+        [InlineData("Module1", 12, true, 9, 11)]
+        [InlineData("Rates", 1, true, 0, 2, 2)]
+        public void The_procedure_around_a_position_is_found_with_its_comments(string module, int line, bool comments, int start, int end, int deleteTop = 0) => Run(h =>
         {
+            if (deleteTop > 0)
+            {
+                h.Vbe.ActiveVBProject.VBComponents[module].CodeModule.DeleteLines(1, deleteTop);
+            }
             VBECodeSelection sel = NetOfficeHelpers.GetCode_Context(h.S, new VBECodePosition { Modulename = module, Line = line }, comments);
 
             if (start < 0)
@@ -53,6 +60,20 @@ namespace AddInTests
             Assert.Equal(new[] { start, end }, new[] { sel.StartLine, sel.EndLine });
             Assert.Equal(string.Join("\r\n", lines.Skip(start).Take(end - start + 1)), sel.Code);
             Assert.Equal(lines[end].Length, sel.EndColumn);
+        });
+
+        [Fact]
+        public void The_main_menu_bar_is_found_in_an_english_editor() => Run(h =>
+        {
+            NetOffice.OfficeApi.CommandBarControls menu = h.Vbe.CommandBars["Menu Bar"].Controls;
+            menu.Add(NetOffice.OfficeApi.Enums.MsoControlType.msoControlButton).Tag = "Extras";
+            menu.Add(NetOffice.OfficeApi.Enums.MsoControlType.msoControlPopup).Tag = "Extras";
+
+            Assert.Equal("Menu Bar", NetOfficeHelpers.GetMainBar(h.S).Name);
+            Assert.NotNull(NetOfficeHelpers.GetMainBarButton(h.S, "Extras"));
+            Assert.NotNull(NetOfficeHelpers.GetMainBarPopup(h.S, "Extras"));
+            NetOfficeHelpers.DeleteControl(h.S, "Extras");
+            Assert.Null(NetOfficeHelpers.GetMainBarPopup(h.S, "Extras"));
         });
 
         [Fact]

@@ -921,6 +921,7 @@ namespace LorbeLia
             catch (Exception ex)
             {
                 context.Setting.ShowError(ex);
+                context.CurrentSelection.Document.Application.ScreenUpdating = true;
             }
         }
 
@@ -1015,7 +1016,7 @@ namespace LorbeLia
                     // Bold is set on the range only after its text has been replaced, so the
                     // formatting lands on the stripped words.
                     range.Font.Bold = 1;
-                    if (marker.Length > 2)
+                    if (realMarker.Length > 2)
                     {
                         range.Font.Size = range.Font.Size + 1;
                     }

@@ -16,11 +16,7 @@ namespace LorbeLia
 
             _lstButtons.Clear();
 
-            CommandBar addInBar = VBE.CommandBars[AddInBarName];
-            if (addInBar == null)
-            {
-                addInBar = VBE.CommandBars.Add(AddInBarName);
-            }
+            CommandBar addInBar = ZallaFen.NetOfficeHelpers.BarExists(this, AddInBarName) ? VBE.CommandBars[AddInBarName] : VBE.CommandBars.Add(AddInBarName);
 
             AddBarButton(addInBar, "VBE_BarButton_SDOpenAI_Chat", "OpenAI Chat");
             AddBarButton(addInBar, "VBE_BarButton_Explain_Code", "Code erklären");

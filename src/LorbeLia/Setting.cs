@@ -1042,9 +1042,9 @@ namespace LorbeLia
             if (OpenAIClient != null)
             {
                 // The message has the form "previous answer||**||new prompt". Empty pieces are
-                // dropped, so an input with nothing before or after the separator leaves fewer
-                // than two parts.
-                string[] parestr = sMessage.Split(new string[] { "||**||" }, StringSplitOptions.RemoveEmptyEntries);
+                // kept, so there are always two parts, even with nothing before or after the
+                // separator.
+                string[] parestr = sMessage.Split(new string[] { "||**||" }, StringSplitOptions.None);
 
                 // Keep this single fetch; a second read of OpenAIClient would wipe the answer
                 // inserted below before the request is sent.
@@ -1127,7 +1127,10 @@ namespace LorbeLia
             // The finished handler is attached and the task added to the list before it starts, so
             // a task that finishes at once is still found by its thread id.
             newTask.OpenAIBackgroundTask_Finished += newTask_OpenAIBackgroundTask_Finished;
-            lstOpenAIBackgroundTask.Add(newTask);
+            lock (lstOpenAIBackgroundTask)
+            {
+                lstOpenAIBackgroundTask.Add(newTask);
+            }
             
             newTask.StartOpenAICompletitionTaskBackground(sMessage);
         }
@@ -1140,14 +1143,18 @@ namespace LorbeLia
                 SDOpenAI.OpenAIBackgroundTask newTask = null;
 
                 // Scanning from the end picks the most recently added task when several share a
-                // thread id. Finished tasks are never removed from the list, so it grows with
-                // every request.
-                for (int i = lstOpenAIBackgroundTask.Count - 1; i >= 0; i--)
+                // thread id. The finished task is taken out of the list, so the list does not
+                // grow with every request.
+                lock (lstOpenAIBackgroundTask)
                 {
-                    if (lstOpenAIBackgroundTask[i].ThreadId == e.ThreadId)
+                    for (int i = lstOpenAIBackgroundTask.Count - 1; i >= 0; i--)
                     {
-                        newTask = lstOpenAIBackgroundTask[i];
-                        break;
+                        if (lstOpenAIBackgroundTask[i].ThreadId == e.ThreadId)
+                        {
+                            newTask = lstOpenAIBackgroundTask[i];
+                            lstOpenAIBackgroundTask.RemoveAt(i);
+                            break;
+                        }
                     }
                 }
 
@@ -1391,9 +1398,10 @@ namespace LorbeLia
                 {
                     SetupGuiInternal();
                     RefillHotKeyList();
-                    // The HotKeyPressed event is static and this subscription adds the handler on
-                    // every call. When SetupGui runs again because the bar is missing, each hotkey
-                    // is handled once per earlier subscription.
+                    // The HotKeyPressed event is static. The handler is removed before it is added,
+                    // so when SetupGui runs again because the bar is missing, each hotkey is still
+                    // handled once.
+                    ZallaFen.HotKeyManager.HotKeyPressed -= HotKeyManager_OnHotKeyPressed;
                     ZallaFen.HotKeyManager.HotKeyPressed += HotKeyManager_OnHotKeyPressed;
                 }
 
@@ -1747,8 +1755,9 @@ namespace LorbeLia
              {
                      if (_vbeEnvironment != null)
                      {
-                         // A handler is added on every module save and never removed, so each
-                         // later reload raises the log entry once for every earlier save.
+                         // The handler is removed before it is added, so each reload raises the
+                         // log entry once, however many modules were saved before.
+                         _vbeEnvironment.ReloadSingleModuleTask_Finished -= ReloadSingleModuleTask_Finished;
                          _vbeEnvironment.ReloadSingleModuleTask_Finished += ReloadSingleModuleTask_Finished;
                          _vbeEnvironment.ReloadSingleModule(e.ModuleName);
                         

@@ -28,7 +28,7 @@ namespace ZallaFen
             {
                 // The main menu bar is looked up by its German name first, then by its English
                 // name, so that both language editions are covered.
-                NetOffice.OfficeApi.CommandBar StdBar = _settings.VBE.CommandBars["Menüleiste"];
+                NetOffice.OfficeApi.CommandBar StdBar = BarExists(_settings, "Menüleiste") ? _settings.VBE.CommandBars["Menüleiste"] : null;
                 if (StdBar == null)
                 {
                     StdBar = _settings.VBE.CommandBars["Menu Bar"];
@@ -101,7 +101,7 @@ namespace ZallaFen
             try
             {
                 // Same German-then-English lookup as in DeleteControl.
-                NetOffice.OfficeApi.CommandBar StdBar = _settings.VBE.CommandBars["Menüleiste"];
+                NetOffice.OfficeApi.CommandBar StdBar = BarExists(_settings, "Menüleiste") ? _settings.VBE.CommandBars["Menüleiste"] : null;
                 if (StdBar == null)
                 {
                     StdBar = _settings.VBE.CommandBars["Menu Bar"];
@@ -126,7 +126,7 @@ namespace ZallaFen
             NetOffice.OfficeApi.CommandBar result = null;
             try
             {
-                NetOffice.OfficeApi.CommandBar StdBar = _settings.VBE.CommandBars["Menüleiste"];
+                NetOffice.OfficeApi.CommandBar StdBar = BarExists(_settings, "Menüleiste") ? _settings.VBE.CommandBars["Menüleiste"] : null;
                 if (StdBar == null)
                 {
                     StdBar = _settings.VBE.CommandBars["Menu Bar"];
@@ -559,11 +559,11 @@ namespace ZallaFen
                             string _codeLine = _codeLines[_position.Line - 1];
                         }
                         int _endLine = 0;
-                        // The end search starts at array index _position.Line, which is the line
-                        // below the 1-based cursor line. For example, a cursor on line 5 is index
-                        // 4, and the search starts at index 5. Only exact, unindented "End Sub",
+                        // The end search starts at the cursor line's own array index, so a cursor
+                        // on an end line finds that line. For example, a cursor on line 5 is index
+                        // 4, and the search starts there. Only exact, unindented "End Sub",
                         // "End Function" or "End Property" lines match.
-                        for (int j = _position.Line; j < _codeLines.Length; j++)
+                        for (int j = _position.Line - 1; j < _codeLines.Length; j++)
                         {
                             if (_codeLines[j] == "End Sub" || _codeLines[j] == "End Function" || _codeLines[j] == "End Property")
                             {
@@ -571,15 +571,16 @@ namespace ZallaFen
                                 break;
                             }
                         }
-                        int _startLine = 0;
-                        // Scans upward from the same index toward the top for the header. Once a
-                        // header is found, the loop keeps going only while lines start with "'".
-                        // Any other line, including a blank one, stops it.
-                        for (int j = _position.Line; j >= 0; j--)
+                        int _startLine = -1;
+                        // Scans upward from the line below the cursor (the last line at the most)
+                        // toward the top for the header. Once a header is found, the loop keeps
+                        // going only while lines start with "'". Any other line, including a blank
+                        // one, stops it.
+                        for (int j = Math.Min(_position.Line, _codeLines.Length - 1); j >= 0; j--)
                         {
 
                             // Start line already found: keep collecting the comment lines directly above it.
-                            if (_startLine > 0)
+                            if (_startLine >= 0)
                             {
                                 if (!_codeLines[j].StartsWith("'"))
                                 {
@@ -616,7 +617,7 @@ namespace ZallaFen
                         }
                         // A result is built only if both ends were found and the header lies above
                         // the end line. Otherwise the method returns null.
-                        if (_startLine > 0 && _endLine > 0 && _startLine < _endLine)
+                        if (_startLine >= 0 && _endLine > 0 && _startLine < _endLine)
                         {
                             rtrVal = new VBECodeSelection();
                             rtrVal.StartLine = _startLine;

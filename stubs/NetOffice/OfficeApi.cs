@@ -34,7 +34,7 @@ namespace NetOffice.OfficeApi
 
         private List<CommandBar> Bars { get { return ((CommandBars)UnderlyingObject)._bars; } }
 
-        /// <summary>By name (null when there is no such bar) or by 1-based index.</summary>
+        /// <summary>By name or 1-based index; an unknown name throws, as in Office.</summary>
         public CommandBar this[object index]
         {
             get
@@ -45,7 +45,12 @@ namespace NetOffice.OfficeApi
                     {
                         return Bars[i - 1];
                     }
-                    return Bars.Find(b => string.Equals(b.Name, index as string, StringComparison.OrdinalIgnoreCase));
+                    CommandBar bar = Bars.Find(b => string.Equals(b.Name, index as string, StringComparison.OrdinalIgnoreCase));
+                    if (bar == null)
+                    {
+                        throw new ArgumentException("Invalid procedure call or argument: no command bar named '" + index + "'", nameof(index));
+                    }
+                    return bar;
                 }
             }
         }

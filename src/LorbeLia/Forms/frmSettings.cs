@@ -81,9 +81,8 @@ namespace LorbeLia.Forms
             // The language list must be filled before cmbLanguage.Text is set below, otherwise the
             // saved language has no matching entry.
             this.FillComboLanguages();
-            // Engines are filled before SelectedItem is set; a saved engine that is not in this
-            // list leaves the combo without a selection, and StoreSettings then writes that empty
-            // value back on close.
+            // Engines are filled before the saved engine is set as the combo's text; one that is
+            // not in this list is shown as it is, and StoreSettings writes it back on close.
             this.FillComboEngines();
             // Translation runs before the values are loaded, so it changes only captions and
             // tooltips, not the loaded data.
@@ -101,7 +100,7 @@ namespace LorbeLia.Forms
           
             this.checkBoxShowRibbon.Checked = this._clsSettings.ShowUserRibbon;
             this.checkBoxModuleContext.Checked = this._clsSettings.OpenAI_UseCodeContext;
-            this.cmbDefaultEngine.SelectedItem = this._clsSettings.OpenAIDefaultCodeEngine;
+            this.cmbDefaultEngine.Text = this._clsSettings.OpenAIDefaultCodeEngine;
            
             this.btnProgrammInfo.Image = SDImages.ImageLoader.GetImageFromList(this._clsSettings.ImageList32, 31);
             this.btnSetDefault.Image = SDImages.ImageLoader.GetImageFromList(this._clsSettings.ImageList32, 59);
@@ -115,7 +114,7 @@ namespace LorbeLia.Forms
             {
                this._clsSettings.OpenAIApiKey = this.textBoxAPIKey.Text;
                 this._clsSettings.OpenAIOrganisation = this.textBoxAPIOrganisation.Text;
-                this._clsSettings.OpenAIDefaultCodeEngine = ZallaFen.DataHandler.CString(this.cmbDefaultEngine.SelectedItem);
+                this._clsSettings.OpenAIDefaultCodeEngine = ZallaFen.DataHandler.CString(this.cmbDefaultEngine.Text);
                
                 this._clsSettings.EnableLogging = this.checkBoxLogging.Checked;
                 
@@ -280,7 +279,7 @@ namespace LorbeLia.Forms
                         // Copying the ini onto itself would fail, so the copy to the shared default
                         // ini in AddInPath only happens when the active ini is a different file; any
                         // old default is deleted first because File.Copy does not overwrite.
-                        if (strPath != strTargetINI)
+                        if (!string.Equals(strPath, strTargetINI, StringComparison.OrdinalIgnoreCase))
                         {
                             if (File.Exists(strTargetINI))
                             {
