@@ -92,6 +92,13 @@ namespace AddInTests
             List<VBECallFunction> calls = VBECodeAnalyzer.ExtractFunctionCalls(TotalCode, sig, vars);
             Assert.Equal(new[] { "GetRate Unknown (String)", "Round price (Double), Unknown (Unknown)" }, calls.Select(c => c.ToString()));
 
+            const string sub = "Sub S(i As Long)\r\n    Dim idx As String\r\n    Dim n As Long, m As Long\r\n    n = Len(idx)\r\n    x = Foo(i, _\r\n        n)\r\n    Call Bar(n)\r\nEnd Sub";
+            sig = VBECodeAnalyzer.ExtractFunctionSignature(sub);
+            Assert.Equal("S: i (Long)", sig.ToString());
+            calls = VBECodeAnalyzer.ExtractFunctionCalls(sub, sig, VBECodeAnalyzer.ExtractVariables(sub));
+            Assert.Equal(new[] { "Len", "Foo", "Bar" }, calls.Select(c => c.FunctionName));
+            Assert.Equal("Len idx (String)", calls[0].ToString());
+
             Assert.Equal(new[] { "' Sums up the order" }, VBECodeAnalyzer.ExtractComments(TotalCode));
             Assert.Equal("None", VBECodeAnalyzer.ExtractFunctionSignature("Private Sub Greet()").ReturnType);
         }

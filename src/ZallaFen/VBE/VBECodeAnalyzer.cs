@@ -43,8 +43,10 @@ namespace ZallaFen.VBE
                 }
             }
 
-            // Parameter extrahieren
-            MatchCollection paramMatches = Regex.Matches(vbaCode, @"\b(Optional\s+)?(ByVal|ByRef)?\s*(\w+)\s+As\s+(\w+)(?:\s*=\s*(.+?))?(?=\)|,|$)", RegexOptions.IgnoreCase);
+            // Parameter extrahieren: only from the header's list, up to its first ')' that
+            // does not close an empty "()", so body lines such as "Dim a As Long, b As T" add none.
+            string parameterList = Regex.Match(vbaCode, @"\b(?:function|sub|property\s+(?:get|let|set))\s+\w+\s*\(((?:\(\)|[^)])*)", RegexOptions.IgnoreCase).Groups[1].Value;
+            MatchCollection paramMatches = Regex.Matches(parameterList, @"\b(Optional\s+)?(ByVal|ByRef)?\s*(\w+)\s+As\s+(\w+)(?:\s*=\s*(.+?))?(?=\)|,|$)", RegexOptions.IgnoreCase);
             foreach (Match match in paramMatches)
             {
                 bool isOptional = match.Groups[1].Success;
@@ -99,8 +101,9 @@ namespace ZallaFen.VBE
         {
             List<string> comments = new List<string>();
             // With Multiline, $ matches before each '\n', so a comment runs to its own line end.
-            // Trim drops the '\r' that '.' picks up.
-            Regex commentRegex = new Regex(@"(?:'|Rem\b).*$", RegexOptions.Multiline);
+            // Trim drops the '\r' that '.' picks up. The lookbehind wants closed string literals
+            // before it on its line, so a "'" inside a string starts no comment.
+            Regex commentRegex = new Regex(@"(?<=^(?:[^""\r\n]|""[^""\r\n]*"")*)(?:'|Rem\b).*$", RegexOptions.Multiline);
             MatchCollection commentMatches = commentRegex.Matches(vbaCode);
             foreach (Match match in commentMatches)
             {
@@ -156,8 +159,7 @@ namespace ZallaFen.VBE
             List<VBECallFunction> callFunctions = new List<VBECallFunction>();
             string currentFunc = "";
 
-            // An exception ends the whole scan, for example when Substring gets -1 from
-            // GetOccurrencePosition. The calls found so far are returned.
+            // An exception ends the whole scan, and the calls found so far are returned.
             try
             {
                 string patternOnlyFunction = @"\b[A-Za-z_][A-Za-z0-9_]*\s*\(";
@@ -172,15 +174,16 @@ namespace ZallaFen.VBE
                         callFunction.FunctionName = currentFunc;
                         // GetLineNumber is 1-based, so subtract one to index the split lines.
                         string currentLine = lines[GetLineNumber(vbaCode, match.Index) - 1];
-                        // The rest of the line is taken after the first occurrence of the name,
-                        // and it keeps the opening '('.
-                        currentLine = currentLine.Substring(currentLine.IndexOf(currentFunc) + currentFunc.Length);
+                        // The rest of the line is taken after this match's name (its column is
+                        // counted from the last '\n' before it), and it keeps the opening '('.
+                        currentLine = currentLine.Substring(match.Index - vbaCode.LastIndexOf('\n', match.Index) - 1 + currentFunc.Length);
                         int numberOfOpenParentheses = CountChar(currentLine, "(");
                         int numberOfClosedParentheses = CountChar(currentLine, ")");
                         string executedparameters = "";
                         // If the parentheses balance, the whole remainder is used, including any
-                        // trailing text. Example: "(a) Then" stays as it is.
-                        if (numberOfOpenParentheses == numberOfClosedParentheses)
+                        // trailing text. Example: "(a) Then" stays as it is. So is a remainder with
+                        // more '(' than ')', as in a call continued on the next line: "(a, _".
+                        if (numberOfOpenParentheses >= numberOfClosedParentheses)
                         {
                             executedparameters = currentLine;
                         }
@@ -224,11 +227,11 @@ namespace ZallaFen.VBE
                     {
                         for (int i = 0; i < signature.Parameters.Count; i++)
                         {
-                            // Matching is by substring and the first hit wins, with signature
+                            // Matching is by whole word and the first hit wins, with signature
                             // parameters checked before local variables. Example: the argument
-                            // "idx + 1" matches a parameter named "i" if that parameter is listed
-                            // first.
-                            if (parameter.Contains(signature.Parameters[i].Name))
+                            // "idx + i" matches a parameter named "i" if that parameter is listed
+                            // before "idx".
+                            if (Regex.IsMatch(parameter, @"\b" + Regex.Escape(signature.Parameters[i].Name) + @"\b"))
                             {
                                 matchingParameter = signature.Parameters[i];
                                 break;
@@ -241,7 +244,7 @@ namespace ZallaFen.VBE
                     {
                         for (int i = 0; i < localVariables.Count; i++)
                         {
-                            if (parameter.Contains(localVariables[i].Name))
+                            if (Regex.IsMatch(parameter, @"\b" + Regex.Escape(localVariables[i].Name) + @"\b"))
                             {
                                 matchingParameter = localVariables[i];
                                 break;
