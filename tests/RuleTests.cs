@@ -119,6 +119,30 @@ namespace AddInTests
             Assert.Equal(MemberAccessibility.ma_Private, greet.Accessibility);
             Assert.Equal("Private Sub Greet()\r\n    MsgBox \"Hallo\"\r\nEnd Sub\r\n", greet.ProcCode);
             Assert.Null(module.GetProcedure("Secret"));
+
+            // A module given later replaces the one loaded by name, also after a failed lookup or without an application.
+            NetOffice.VBIDEApi.CodeModule rates = h.Vbe.ActiveVBProject.VBComponents["Rates"].CodeModule;
+            foreach (VBECodeModule other in new[] { module, new VBECodeModule(h.S.OutlookApplication, "Nope"), new VBECodeModule(null, "Nope") })
+            {
+                other.FillProcedures(rates);
+                Assert.True(other.IsSaved);
+                Assert.Equal(new[] { "GetRate", "Secret" }, other.Procedures.Select(p => p.ProcName));
+                Assert.StartsWith("Option Explicit\r\n\r\nPublic Function GetRate", other.ModuleCode);
+            }
+        });
+
+        [Fact]
+        public void A_procedure_reads_from_its_header_to_its_End_line_wherever_it_stands() => Run(h =>
+        {
+            NetOffice.VBIDEApi.CodeModule code = h.Vbe.ActiveVBProject.VBComponents.Add(NetOffice.VBIDEApi.Enums.vbext_ComponentType.vbext_ct_ClassModule).CodeModule;
+            code.InsertLines(1, "Sub A()\r\nEnd Sub\r\nFunction B()\r\n    B = 1\r\nEnd Function\r\nProperty Get P() As Long\r\n    End Property");
+            VBECodeModule module = new VBECodeModule(h.S.OutlookApplication, code.Name);
+
+            Assert.Equal("Sub A()\r\nEnd Sub\r\n", module.GetProcedure("A").ProcCode);
+            Assert.Equal("Function B()\r\n    B = 1\r\nEnd Function\r\n", module.GetProcedure("B").ProcCode);
+            VBECodeSelection sel = module.GetProcedure("P").GetCodeSelection();
+            Assert.Equal(new[] { 6, 16 }, new[] { sel.EndLine, sel.EndColumn });
+            Assert.Equal(6, new VBECodeProcedure("P", code, "", MemberAccessibility.ma_Unknown, MemberType.mt_PropertyGetter, "Property Get P() As Long", 5).ProcBodyStartLine);
         });
 
         [Theory]

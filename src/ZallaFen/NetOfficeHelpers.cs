@@ -777,9 +777,9 @@ namespace ZallaFen
                 case MemberType.mt_PropertyLetter:
                 case MemberType.mt_PropertySetter:
                     // "Property " plus "Get ", "Let " or "Set " is 13 characters. For example,
-                    // "Public Property Get Name() As String" gives "Name() As String". The
-                    // parameter list and return type are kept.
-                    rtrVal = _codeLine.Substring(_codeLine.IndexOf("Property ") + 13);
+                    // "Public Property Get Name() As String" gives "Name"; the code module knows
+                    // the property by that name.
+                    rtrVal = _codeLine.Substring(_codeLine.IndexOf("Property ") + 13).Split('(')[0];
                     break;
                 case MemberType.mt_Function:
                     // "Function " is 9 characters. For example, "Private Function Add(a, b) As
@@ -796,9 +796,9 @@ namespace ZallaFen
                     }
                     break;
                 case MemberType.mt_Sub:
-                    // Parentheses are stripped, but parameters between them remain. For example,
-                    // "Public Sub Run()" gives "Run", and "Sub Go(x)" gives "Gox".
-                    rtrVal = _codeLine.Substring(_codeLine.IndexOf("Sub ") + 4).Replace("(", "").Replace(")", "");
+                    // The name ends at the parameter list. For example, "Public Sub Run()" gives
+                    // "Run", and "Sub Go(x)" gives "Go".
+                    rtrVal = _codeLine.Substring(_codeLine.IndexOf("Sub ") + 4).Split('(')[0];
                     break;
             }
             // The result is trimmed, so a member type that is not handled gives an empty string.

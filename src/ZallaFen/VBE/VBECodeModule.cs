@@ -102,9 +102,14 @@ namespace ZallaFen.VBE
             {
                 //Find Application object from Project Codemodule
                 VBIDE.VBComponent clsComp = _codeModule.Parent;
-                // Wraps the component's parent object as the Outlook application for the later
-                // saved-state lookup.
-                _application = new Outlook.Application(clsComp.ParentObject, clsComp.ParentObject.UnderlyingObject);
+                // The component's parents lead up through the project and the editor to the Outlook
+                // application, which the later saved-state lookup needs.
+                NetOffice.ICOMObject clsParent = clsComp.ParentObject;
+                while (!(clsParent is Outlook.Application))
+                {
+                    clsParent = clsParent.ParentObject;
+                }
+                _application = new Outlook.Application(clsParent.ParentObject, clsParent.UnderlyingObject);
 
                 _isValid = true;
             }
@@ -164,8 +169,8 @@ namespace ZallaFen.VBE
         }
 
         /// <summary>
-        /// This path replaces the module and takes its name from it. The application is resolved
-        /// from the module only when none was given.
+        /// This path replaces the module, its name and its code, and makes the object valid. The
+        /// application is resolved from the module only when none was given.
         /// </summary>
         public void FillProcedures(VBIDE.CodeModule module)
         {
@@ -173,6 +178,8 @@ namespace ZallaFen.VBE
             {
                 _codeModule = module;
                 _sModuleName = _codeModule.Name;
+                _sModuleCode = "";
+                _isValid = true;
                 if (_application == null)
                 {
                     SetApplicationObject();
@@ -180,7 +187,6 @@ namespace ZallaFen.VBE
                 FillCode();
                 FillProcedures();
                 FillDefaultProperties();
-                _isValid = true;
             }
             catch (Exception ex)
             {

@@ -33,9 +33,9 @@ namespace ZallaFen.VBE
         private string _ProcCode;
 
         /// <summary>
-        /// A non-zero startLine skips the text search for the name; zero asks the code module for
-        /// the start line and the signature is parsed from signatureLine before any procedure code
-        /// is read.
+        /// startLine is the 0-based index of the header in the module lines; zero asks the code
+        /// module for the header line, and the signature is parsed from signatureLine before any
+        /// procedure code is read.
         /// </summary>
         public VBECodeProcedure(string ProcName, CodeModule ModuleName, string ModuleCode, MemberAccessibility memberAccessibility, 
                                 MemberType memberType, string signatureLine, int startLine)
@@ -47,7 +47,10 @@ namespace ZallaFen.VBE
             _moduleCode = ModuleCode;
             _StartLine = startLine;
             _signature = VBECodeAnalyzer.ExtractFunctionSignature(signatureLine);
-            // _ProcKind is never assigned on this path, so the line queries use its default value.
+            // The line queries find a property only by its kind (Get, Let or Set).
+            _ProcKind = memberType == MemberType.mt_PropertyGetter ? vbext_ProcKind.vbext_pk_Get
+                      : memberType == MemberType.mt_PropertyLetter ? vbext_ProcKind.vbext_pk_Let
+                      : memberType == MemberType.mt_PropertySetter ? vbext_ProcKind.vbext_pk_Set : vbext_ProcKind.vbext_pk_Proc;
             InitFromNonDefault();
         }
 
@@ -93,7 +96,7 @@ namespace ZallaFen.VBE
                     {
                         _ProcKind = vbext_ProcKind.vbext_pk_Proc;
                     }
-                    else if (_memberType == MemberType.mt_Default)
+                    else if ((_memberType == MemberType.mt_Default) || (_memberType == MemberType.mt_PropertyGetter))
                     {
                         _ProcKind = vbext_ProcKind.vbext_pk_Get;
                     }
@@ -105,11 +108,11 @@ namespace ZallaFen.VBE
                     {
                         _ProcKind = vbext_ProcKind.vbext_pk_Set;
                     }
-                    // The start line is asked for only when no line was given and the name search
-                    // found nothing.
+                    // Still zero only for a header on the module's first line, where the start line
+                    // is the header line; less one gives its 0-based index.
                     if (_StartLine == 0)
                     {
-                        _StartLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind);
+                        _StartLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind) - 1;
                     }
                     _ProcBodyStartLine =  (_CodeModule as _CodeModule).ProcBodyLine(_ProcName,_ProcKind);
                     _ProcNoOfLines =  (_CodeModule as _CodeModule).ProcCountLines(_ProcName, _ProcKind);
@@ -137,7 +140,7 @@ namespace ZallaFen.VBE
                 {
                     if (_StartLine == 0)
                     {
-                        _StartLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind);
+                        _StartLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind) - 1;
                     }
                     _ProcBodyStartLine = (_CodeModule as _CodeModule).ProcBodyLine(_ProcName, _ProcKind);
                     _ProcNoOfLines = (_CodeModule as _CodeModule).ProcCountLines(_ProcName, _ProcKind);
@@ -176,7 +179,7 @@ namespace ZallaFen.VBE
 
         /// <summary>
         /// Loads the full module text only when none was given, then marks the procedure as
-        /// existing when it has a start line.
+        /// existing when it has a start line (index 0 included).
         /// </summary>
         private void ProcExists()
         {
@@ -189,12 +192,11 @@ namespace ZallaFen.VBE
                 _moduleCodeLines = StringUtilities.SplitInLines(_moduleCode);
                 if (_StartLine == 0)
                 {
-                    // This is a character offset in the module text, not a line number, and the
-                    // search starts at index 1, so a name at offset 0 is missed and counts as not
-                    // found.
-                    _StartLine = _moduleCode.IndexOf(_ProcName, 1, StringComparison.InvariantCultureIgnoreCase);
+                    // The module gives the 1-based header line; less one is its index in the lines.
+                    // A name the module does not know throws, and the procedure counts as not found.
+                    _StartLine = (_CodeModule as _CodeModule).ProcBodyLine(_ProcName, _ProcKind) - 1;
                 }
-                if (_StartLine > 0)
+                if (_StartLine >= 0)
                 {
                     _exists = true;
                 }
@@ -224,16 +226,18 @@ namespace ZallaFen.VBE
                             ending = "End Sub";
                             break;
                     }
-                    // Start plus line count, less the header lines before the body. Example: start
-                    // 10, body at 12, 8 lines gives 10 + 8 - 2 = 16.
-                    _EndLine = _StartLine + _ProcNoOfLines - (_ProcBodyStartLine - _StartLine);
-                    for (int i = _StartLine; i < _EndLine; i++)
+                    // The line count runs from the module's 1-based start line (the comment lines
+                    // above the header included) through the End line, whose 0-based index is
+                    // therefore start + count - 2. Example: start 10, header at 12, 8 lines gives
+                    // the indexes 11 (_StartLine) through 16.
+                    _EndLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind) + _ProcNoOfLines - 2;
+                    for (int i = _StartLine; i <= _EndLine; i++)
                     {
-                        // The check is only for i greater than Length, so i equal to Length throws
-                        // on the next line and the catch returns the text gathered so far.
-                        if (i > _moduleCodeLines.Length)
+                        // Past the last line the text gathered so far is kept, and _EndLine is its
+                        // last line.
+                        if (i >= _moduleCodeLines.Length)
                         {
-                            _EndLine = i;
+                            _EndLine = i - 1;
                             break;
                         }
 
