@@ -344,6 +344,10 @@ namespace AddInTests
                 rates.Save();
                 other.Activate();
                 Assert.True(Pump(() => h.S.VBEEnvironment.GetModuleByName("Rates")?.GetProcedure("GetRate").ProcCode.Contains("1.07") == true), "index not renewed");
+                // A full reload right after a module's reload waits for it.
+                h.S.VBEEnvironment.ReloadSingleModule("Rates");
+                h.S.VBEEnvironment.ReloadEnvironment();
+                Assert.True(Pump(() => h.S.VBEEnvironment.IsLoaded), "no index after a full reload");
 
                 h.Select("Module1", 5);
                 h.Click("VBE_BarButton_Complete_Code");

@@ -26,6 +26,7 @@ namespace ZallaFen.VBE
 
         private string _msReloadableModuleName = "";
         private string _sLastLoadedModule = "";
+        private Thread _singleModuleThread;
 
         public event EventHandler<EventArgs> ReloadEnvironmentTask_Finished;
         public event EventHandler<EventArgs> ReloadSingleModuleTask_Finished;
@@ -48,11 +49,16 @@ namespace ZallaFen.VBE
         public string LastLoadedModule { get { return _sLastLoadedModule; } }
 
         /// <summary>
-        /// Clears the state before the thread starts, so IsLoaded, Modules and MappingTable show
-        /// unloaded until the finish event fires.
+        /// Waits for a single-module reload that still runs (unless called from its finish
+        /// event), then clears the state before the thread starts, so IsLoaded, Modules and
+        /// MappingTable show unloaded until the finish event fires.
         /// </summary>
         public void ReloadEnvironment()
         {
+            if (_singleModuleThread != Thread.CurrentThread)
+            {
+                _singleModuleThread?.Join();
+            }
             _isLoaded = false;
             _dicModules = null;
             _dtModules = null;
@@ -155,10 +161,9 @@ namespace ZallaFen.VBE
 
         public void UnsubscribeEvents()
         {
-            // These remove new anonymous delegates that were never added, so existing subscribers
-            // stay attached.
-            ReloadEnvironmentTask_Finished -= new EventHandler<EventArgs>(delegate(object sender, EventArgs e) { return; });
-            ReloadSingleModuleTask_Finished -= new EventHandler<EventArgs>(delegate(object sender, EventArgs e) { return; });
+            // Detaches every subscriber.
+            ReloadEnvironmentTask_Finished = null;
+            ReloadSingleModuleTask_Finished = null;
         }
 
         private void FillMethodBackground()
@@ -232,6 +237,7 @@ namespace ZallaFen.VBE
                 _msReloadableModuleName = sModuleName;
                 Thread t = new Thread(FillSingleMethodBackground);
                 t.IsBackground = true;
+                _singleModuleThread = t;
                 t.Start();
             }
         }
@@ -240,11 +246,14 @@ namespace ZallaFen.VBE
         {
             if (!string.IsNullOrEmpty(_msReloadableModuleName))
             {
-                // Unlike GetModule, this constructor has no catch, so a load error ends the thread
-                // and IsLoaded stays false.
-                VBECodeModule clsCodeMod = new VBECodeModule(_outlookApplication, _msReloadableModuleName);
+                // As in the full load, a module that fails to load is logged and left out; its old
+                // rows still leave the table.
+                VBECodeModule clsCodeMod = GetModule(_msReloadableModuleName);
+                if (clsCodeMod != null)
+                {
                     _dicModules.Add(_msReloadableModuleName, clsCodeMod);
-                    RebuildSingleModuleProcTable(_msReloadableModuleName);
+                }
+                RebuildSingleModuleProcTable(_msReloadableModuleName);
                 _isLoaded = true;
                 _sLastLoadedModule = _msReloadableModuleName;
                 _msReloadableModuleName = "";
