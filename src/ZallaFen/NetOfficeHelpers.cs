@@ -944,10 +944,10 @@ namespace ZallaFen
                     if(_memberType != MemberType.mt_Unknown)
                     {
                         ZallaFen.VBE.VBECodeProcedure _curProcedure = new VBE.VBECodeProcedure(GetCode_ProcName(_codeLine), _codeModule, _moduleCode, _accessibility, _memberType, _codeLine, i);
-                        // StartLine is set to one less than the 0-based index of the declaration
-                        // line. For example, a declaration at index 10 gives StartLine 9. This
+                        // StartLine is the 0-based index of the declaration line, as in the other
+                        // overload. For example, a declaration at index 10 gives StartLine 10. This
                         // overrides whatever the constructor set.
-                        _curProcedure.StartLine = i - 1;
+                        _curProcedure.StartLine = i;
                         rtrVal.Add(_curProcedure);
                     }
                 }
