@@ -109,7 +109,7 @@ namespace ZallaFen.VBE
                 {
                     clsParent = clsParent.ParentObject;
                 }
-                _application = new Outlook.Application(clsParent.ParentObject, clsParent.UnderlyingObject);
+                _application = (Outlook.Application)clsParent;
 
                 _isValid = true;
             }
