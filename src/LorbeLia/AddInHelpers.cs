@@ -240,7 +240,6 @@ namespace LorbeLia
 
         public static void AssigneCodeToCompletionForm(frmCodeCompletion frmX, OpenAIBackgroundTask task, Setting settings)
         {
-            MethodInvoker methodInvoker = null;
             try
             {
                 if (frmX.CodeControl.InvokeRequired)
@@ -249,10 +248,10 @@ namespace LorbeLia
                     // A call from a worker thread is posted to the UI thread with BeginInvoke and
                     // returns at once. The method then runs again on the UI thread and takes the
                     // else branch.
-                    frmX.CodeControl.BeginInvoke(methodInvoker ?? (methodInvoker = delegate
+                    frmX.CodeControl.BeginInvoke((MethodInvoker)delegate
                     {
                         AssigneCodeToCompletionForm(frmX, task, settings);
-                    }));
+                    });
                 }
                 else
                 {
@@ -272,17 +271,16 @@ namespace LorbeLia
 
         public static void AssigneCodeToCompletionForm(frmCodeCompletion frmX, string code, Setting settings)
         {
-            MethodInvoker methodInvoker = null;
             try
             {
                 if (frmX.CodeControl.InvokeRequired)
                 {
                     // This does the same thread hand-off as the task overload, but only shows text
                     // and binds no task.
-                    frmX.CodeControl.BeginInvoke(methodInvoker ?? (methodInvoker = delegate
+                    frmX.CodeControl.BeginInvoke((MethodInvoker)delegate
                     {
                         AssigneCodeToCompletionForm(frmX, code, settings);
-                    }));
+                    });
                 }
                 else
                 {
@@ -299,7 +297,6 @@ namespace LorbeLia
 
         public static void ReplaceCode(frmCodeCompletion frmX, Setting settings)
         {
-            MethodInvoker methodInvoker = null;
             try
             {
                 if (frmX.CodeControl.InvokeRequired)
@@ -307,10 +304,10 @@ namespace LorbeLia
                     settings.LogEvent("ReplaceCode", true);
                     // The replacement must touch the VBE and the editor from the UI thread, so the
                     // call re-enters there.
-                    frmX.CodeControl.BeginInvoke(methodInvoker ?? (methodInvoker = delegate
+                    frmX.CodeControl.BeginInvoke((MethodInvoker)delegate
                     {
                         ReplaceCode(frmX, settings);
-                    }));
+                    });
                 }
                 else
                 {
