@@ -1035,7 +1035,7 @@ namespace LorbeLia
                 if (logFileHandler != null)
                 {
                     logFileHandler.WriteLine("Error in function:" + Function);
-                    logFileHandler.WriteLine(ZallaFen.ExHandlerFunctions.ExMessage((Exception)throwedException, true));
+                    logFileHandler.WriteLine(ZallaFen.ExHandlerFunctions.ExMessage(throwedException, true));
                     logFileHandler.WriteLine("------------------------------------");
                 }
 

@@ -112,10 +112,10 @@ namespace ZallaFen.VBE
                     // is the header line; less one gives its 0-based index.
                     if (_StartLine == 0)
                     {
-                        _StartLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind) - 1;
+                        _StartLine = _CodeModule.ProcStartLine(_ProcName, _ProcKind) - 1;
                     }
-                    _ProcBodyStartLine =  (_CodeModule as _CodeModule).ProcBodyLine(_ProcName,_ProcKind);
-                    _ProcNoOfLines =  (_CodeModule as _CodeModule).ProcCountLines(_ProcName, _ProcKind);
+                    _ProcBodyStartLine =  _CodeModule.ProcBodyLine(_ProcName,_ProcKind);
+                    _ProcNoOfLines =  _CodeModule.ProcCountLines(_ProcName, _ProcKind);
                     _ProcCode = GetProcCode();
                     InitSignatur();
                     InitLocalVariables();
@@ -140,10 +140,10 @@ namespace ZallaFen.VBE
                 {
                     if (_StartLine == 0)
                     {
-                        _StartLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind) - 1;
+                        _StartLine = _CodeModule.ProcStartLine(_ProcName, _ProcKind) - 1;
                     }
-                    _ProcBodyStartLine = (_CodeModule as _CodeModule).ProcBodyLine(_ProcName, _ProcKind);
-                    _ProcNoOfLines = (_CodeModule as _CodeModule).ProcCountLines(_ProcName, _ProcKind);
+                    _ProcBodyStartLine = _CodeModule.ProcBodyLine(_ProcName, _ProcKind);
+                    _ProcNoOfLines = _CodeModule.ProcCountLines(_ProcName, _ProcKind);
                     _ProcCode = GetProcCode();
                     InitSignatur();
                     InitLocalVariables();
@@ -187,14 +187,14 @@ namespace ZallaFen.VBE
             {
                 if (string.IsNullOrEmpty(_moduleCode))
                 {
-                    _moduleCode = (_CodeModule as _CodeModule).Lines(1, (_CodeModule as _CodeModule).CountOfLines);
+                    _moduleCode = _CodeModule.Lines(1, _CodeModule.CountOfLines);
                 }
                 _moduleCodeLines = StringUtilities.SplitInLines(_moduleCode);
                 if (_StartLine == 0)
                 {
                     // The module gives the 1-based header line; less one is its index in the lines.
                     // A name the module does not know throws, and the procedure counts as not found.
-                    _StartLine = (_CodeModule as _CodeModule).ProcBodyLine(_ProcName, _ProcKind) - 1;
+                    _StartLine = _CodeModule.ProcBodyLine(_ProcName, _ProcKind) - 1;
                 }
                 if (_StartLine >= 0)
                 {
@@ -230,7 +230,7 @@ namespace ZallaFen.VBE
                     // above the header included) through the End line, whose 0-based index is
                     // therefore start + count - 2. Example: start 10, header at 12, 8 lines gives
                     // the indexes 11 (_StartLine) through 16.
-                    _EndLine = (_CodeModule as _CodeModule).ProcStartLine(_ProcName, _ProcKind) + _ProcNoOfLines - 2;
+                    _EndLine = _CodeModule.ProcStartLine(_ProcName, _ProcKind) + _ProcNoOfLines - 2;
                     for (int i = _StartLine; i <= _EndLine; i++)
                     {
                         // Past the last line the text gathered so far is kept, and _EndLine is its

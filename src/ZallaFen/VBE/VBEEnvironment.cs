@@ -176,15 +176,15 @@ namespace ZallaFen.VBE
             if (_clsVBE != null)
             {
                 VBECodeModule clsCodeMod;
-                foreach (VBComponent o2 in _clsVBE.ActiveVBProject.VBComponents)
+                foreach (VBComponent component in _clsVBE.ActiveVBProject.VBComponents)
                 {
                     // A module that fails to load is logged and left out, and the scan goes on.
-                    clsCodeMod = GetModule((o2 as _VBComponent_Old).Name);
+                    clsCodeMod = GetModule(component.Name);
                     if (clsCodeMod != null)
                     {
                         // Add throws on a duplicate name, and the thread has no handler for it.
-                        dicModules.Add((o2 as _VBComponent_Old).Name, clsCodeMod);
-                        LogEvent("module " + (o2 as _VBComponent_Old).Name + " loaded",false);
+                        dicModules.Add(component.Name, clsCodeMod);
+                        LogEvent("module " + component.Name + " loaded",false);
                     }
                 }
             }
