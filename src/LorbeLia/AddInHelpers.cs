@@ -867,11 +867,9 @@ namespace LorbeLia
 
                                     _settings.LogEvent("OpenAI Response: " + sResult, true);
 
-                                    string sText_New = sText;
                                     // Only the trimmed original inside the selection is replaced,
                                     // so whitespace around it in the selection is kept.
-                                    sText_New = sText.Replace(sOrig, sResult);
-                                    selection.Text = sText_New;
+                                    selection.Text = sText.Replace(sOrig, sResult);
                                 }
                                 else
                                 {

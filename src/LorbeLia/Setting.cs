@@ -1422,8 +1422,6 @@ namespace LorbeLia
                 {
                     LogEvent("Setup VBE SetupToolWindow", false);
 
-                    UserControlHost host = new UserControlHost();
-
                     NetOffice.VBIDEApi.Window toolWindow = VBE.Windows.CreateToolWindow(_AddInInst, LorbeLia._progIdControlHost, caption, toolWindowGuid, toolWindowControl);
 
                     toolWindow.Visible = true;
@@ -1886,7 +1884,7 @@ namespace LorbeLia
             // %20 decoded, which is needed before taking the directory name.
             Uri codeBaseUri = new Uri(addInAssembly.CodeBase);
 
-            sAddInPath = Path.GetDirectoryName(codeBaseUri.LocalPath.ToString());
+            sAddInPath = Path.GetDirectoryName(codeBaseUri.LocalPath);
             return sAddInPath;
         }
 

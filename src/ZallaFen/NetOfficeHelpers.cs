@@ -407,8 +407,7 @@ namespace ZallaFen
                 NetOffice.WordApi.Document doc = ActiveDocument(_settings);
                 if (doc != null)
                 {
-                    NetOffice.WordApi.Selection sel = doc.Application.Selection;
-                    result = sel;
+                    result = doc.Application.Selection;
                 }
             }
             catch (Exception ex)
@@ -434,9 +433,7 @@ namespace ZallaFen
                     // editor exposes a Word document.
                     if (inspector.EditorType == NetOffice.OutlookApi.Enums.OlEditorType.olEditorWord)
                     {
-
-                        NetOffice.WordApi.Document doc = inspector.WordEditor as NetOffice.WordApi.Document;
-                        result = doc;
+                        result = inspector.WordEditor as NetOffice.WordApi.Document;
                     }
                 }
                 else
@@ -446,9 +443,7 @@ namespace ZallaFen
                     {
                         // ActiveInlineResponseWordEditor is null when no inline reply is open, so
                         // the cast yields null as well.
-                        object obj = explorer.ActiveInlineResponseWordEditor;
-                        NetOffice.WordApi.Document doc = obj as NetOffice.WordApi.Document;
-                        result = doc;
+                        result = explorer.ActiveInlineResponseWordEditor as NetOffice.WordApi.Document;
                     }
                 }
             }
@@ -554,10 +549,6 @@ namespace ZallaFen
                     if (!string.IsNullOrEmpty(_codeModuleCode))
                     {
                         string[] _codeLines = StringUtilities.SplitInLines(_codeModuleCode);
-                        if (_codeLines.Length >= _position.Line)
-                        {
-                            string _codeLine = _codeLines[_position.Line - 1];
-                        }
                         int _endLine = 0;
                         // The end search starts at the cursor line's own array index, so a cursor
                         // on an end line finds that line. For example, a cursor on line 5 is index
