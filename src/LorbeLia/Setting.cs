@@ -1044,7 +1044,7 @@ namespace LorbeLia
                 // The message has the form "previous answer||**||new prompt". Empty pieces are
                 // kept, so there are always two parts, even with nothing before or after the
                 // separator.
-                string[] parestr = sMessage.Split(new string[] { "||**||" }, StringSplitOptions.None);
+                string[] parts = sMessage.Split(new string[] { "||**||" }, StringSplitOptions.None);
 
                 // Keep this single fetch; a second read of OpenAIClient would wipe the answer
                 // inserted below before the request is sent.
@@ -1053,9 +1053,9 @@ namespace LorbeLia
 
                 // The first part is added to the conversation as an earlier answer, so the
                 // completion for the second part is requested in its context.
-                clsOpenAI.InsertAnswer(parestr[0]);
+                clsOpenAI.InsertAnswer(parts[0]);
 
-                msResponse = clsOpenAI.GetCompletionResult(parestr[1]);
+                msResponse = clsOpenAI.GetCompletionResult(parts[1]);
             }
 
 

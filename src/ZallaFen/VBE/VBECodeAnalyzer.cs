@@ -127,9 +127,9 @@ namespace ZallaFen.VBE
                 foreach (Match match in matches)
                 {
                     currentFunc = match.Groups[1].Value;
-                    string argumentsperamter = "";
+                    string parameterList = "";
                     if (match.Groups.Count > 1)
-                    { argumentsperamter = match.Groups[2].Value; }
+                    { parameterList = match.Groups[2].Value; }
 
                     // Names equal to the analysed procedure's own name are skipped.
                     if (currentFunc != signature.FunctionName)
@@ -138,9 +138,9 @@ namespace ZallaFen.VBE
                         callFunction.FunctionName = currentFunc;
 
                         // Calls with empty parentheses are not added to the result.
-                        if (!string.IsNullOrEmpty(argumentsperamter))
+                        if (!string.IsNullOrEmpty(parameterList))
                         {
-                            TryAddVBEParameterToCall(ref callFunction, argumentsperamter, signature, localVariables);
+                            TryAddVBEParameterToCall(ref callFunction, parameterList, signature, localVariables);
                             callFunctions.Add(callFunction);
                         }
                     }
@@ -179,25 +179,25 @@ namespace ZallaFen.VBE
                         currentLine = currentLine.Substring(match.Index - vbaCode.LastIndexOf('\n', match.Index) - 1 + currentFunc.Length);
                         int numberOfOpenParentheses = CountChar(currentLine, "(");
                         int numberOfClosedParentheses = CountChar(currentLine, ")");
-                        string executedparameters = "";
+                        string parameterList = "";
                         // If the parentheses balance, the whole remainder is used, including any
                         // trailing text. Example: "(a) Then" stays as it is. So is a remainder with
                         // more '(' than ')', as in a call continued on the next line: "(a, _".
                         if (numberOfOpenParentheses >= numberOfClosedParentheses)
                         {
-                            executedparameters = currentLine;
+                            parameterList = currentLine;
                         }
                         else
                         {
                             // Otherwise the text is cut before the n-th ')', where n is the number
                             // of '('. Example: in "x = Outer(Foo(a), b)", Foo's remainder "(a),
                             // b)" has 1 '(' and 2 ')', and the cut at index 2 gives "(a".
-                            executedparameters = currentLine.Substring(0, GetOccurrencePosition(currentLine, ')', numberOfOpenParentheses));
+                            parameterList = currentLine.Substring(0, GetOccurrencePosition(currentLine, ')', numberOfOpenParentheses));
                         }
 
-                        if (!string.IsNullOrEmpty(executedparameters))
+                        if (!string.IsNullOrEmpty(parameterList))
                         {
-                            TryAddVBEParameterToCall(ref callFunction, executedparameters, signature, localVariables);
+                            TryAddVBEParameterToCall(ref callFunction, parameterList, signature, localVariables);
                             callFunctions.Add(callFunction);
                         }
                     }

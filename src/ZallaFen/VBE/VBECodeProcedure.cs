@@ -37,11 +37,11 @@ namespace ZallaFen.VBE
         /// module for the header line, and the signature is parsed from signatureLine before any
         /// procedure code is read.
         /// </summary>
-        public VBECodeProcedure(string ProcName, CodeModule ModuleName, string ModuleCode, MemberAccessibility memberAccessibility, 
+        public VBECodeProcedure(string ProcName, CodeModule codeModule, string ModuleCode, MemberAccessibility memberAccessibility, 
                                 MemberType memberType, string signatureLine, int startLine)
         {
             _ProcName = ProcName;
-            _CodeModule = ModuleName;
+            _CodeModule = codeModule;
             _accessibility = memberAccessibility;
             _memberType = memberType;
             _moduleCode = ModuleCode;

@@ -103,12 +103,12 @@ namespace ZallaFen.VBE
                 {
                     // Single quotes are doubled so a module name can sit inside the DataTable
                     // filter literal.
-                    DataRow[] dr = _dtModules.Select("ModuleName = '" + (sModuleName ?? "").Replace("'", "''") + "'");
-                    foreach (DataRow dr2 in dr)
+                    DataRow[] rows = _dtModules.Select("ModuleName = '" + (sModuleName ?? "").Replace("'", "''") + "'");
+                    foreach (DataRow row in rows)
                     {
                         // Rows that were added and never accepted are removed at once; the table
                         // never calls AcceptChanges.
-                        dr2.Delete();
+                        row.Delete();
                     }
                     VBECodeModule clsCodeMod = null;
                     List<VBECodeProcedure> lstProc;
