@@ -98,7 +98,7 @@ namespace LorbeLia
             get 
             {
                 // If the assembly version cannot be read, 0.0.0 is returned instead of throwing.
-                Version v = new Version(0,0,0);;
+                Version v = new Version(0,0,0);
 
                 try
                 {
@@ -313,7 +313,7 @@ namespace LorbeLia
         public string AddInPath
         {
             get { return _AddInPath; }
-            set { _AddInPath = value; ; }
+            set { _AddInPath = value; }
         }
 
         public string AddInLicensePath
@@ -1010,7 +1010,7 @@ namespace LorbeLia
             // The result is read from the shared msResponse field that the completion methods set.
             // If no client exists, the field keeps the previous response, and that value is
             // returned again.
-            if ((msResponse != null))
+            if (msResponse != null)
             {
                 return msResponse.ToString().Trim();
             }

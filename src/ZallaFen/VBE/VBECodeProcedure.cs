@@ -72,9 +72,9 @@ namespace ZallaFen.VBE
         /// </summary>
         public VBECodeProcedureSignature Signature { get { if (_signature == null) { InitSignatur(); } return _signature; } }
         [TypeConverter(typeof(ListConverter))]
-        public List<VBEParameter> LocalVariables { get { if ((_localVariables == null)) { InitLocalVariables(); } return _localVariables; } }
+        public List<VBEParameter> LocalVariables { get { if (_localVariables == null) { InitLocalVariables(); } return _localVariables; } }
         [TypeConverter(typeof(ListConverter))]
-        public List<VBECallFunction> CallFunctions { get { if ((_callFunctions == null)) { InitCallFunctions(); } return _callFunctions; } }
+        public List<VBECallFunction> CallFunctions { get { if (_callFunctions == null) { InitCallFunctions(); } return _callFunctions; } }
 
         /// <summary>
         /// Derives accessibility, member type and procedure kind from the text before querying the
@@ -163,7 +163,7 @@ namespace ZallaFen.VBE
 
         private void InitLocalVariables()
         {
-            if ((_localVariables == null))
+            if (_localVariables == null)
             {
                 _localVariables = VBECodeAnalyzer.ExtractVariables(ProcCode);
             }
@@ -171,7 +171,7 @@ namespace ZallaFen.VBE
 
         private void InitCallFunctions()
         {
-            if ((_callFunctions == null))
+            if (_callFunctions == null)
             {
                 _callFunctions = VBECodeAnalyzer.ExtractFunctionCalls(ProcCode, Signature, LocalVariables);
             }
