@@ -1,5 +1,5 @@
 // Stand-in for ScintillaNET's Scintilla code editor control: a multi-line, fixed-width text box.
-// No type named Document here (see GAPS.md).
+// No type named Document here: AddInHelpers.cs means the Word document by that name.
 using System.Drawing;
 using System.Windows.Forms;
 

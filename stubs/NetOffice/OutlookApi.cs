@@ -1,6 +1,7 @@
 // Stand-in for NetOffice.OutlookApi (Outlook's object model): the application with its session,
 // active inspector (mail window with a Word editor) and explorer, and the late-bound VBE that
-// CorePropertyGetExtensions reads by name. No type named Exception here (see GAPS.md).
+// CorePropertyGetExtensions reads by name. No type named Exception here:
+// the add-in's files that use this namespace mean System.Exception.
 using NetOffice.OutlookApi.Enums;
 
 namespace NetOffice.OutlookApi.Enums
