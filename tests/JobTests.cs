@@ -121,19 +121,21 @@ namespace AddInTests
             Assert.True(Pump(() => !Ctl<ProgressBar>(Form<frmCodeCompletion>("frmCodeCompletion"), "progressBar").Visible));
         });
 
-        [Fact]
-        public void Replace_writes_the_answer_over_the_procedure() => Run(h =>
+        [Theory]
+        [InlineData("Module1", 5, "Option Explicit\r\n\r\n\r\n", "\r\n\r\nPrivate Sub Greet()\r\n    MsgBox \"Hallo\"\r\nEnd Sub")]
+        [InlineData("Rates", 8, "Option Explicit\r\n\r\nPublic Function GetRate(country As String) As Double\r\n    GetRate = 1.19\r\nEnd Function\r\n\r\n", "\r\n")]
+        public void Replace_writes_the_answer_over_the_procedure(string module, int line, string before, string after) => Run(h =>
         {
-            h.Select("Module1", 5);
+            h.Select(module, line);
             h.Click("VBE_BarButton_Complete_Code");
             frmCodeCompletion f = Completion();
 
-            Ctl<Button>(f, "btnReplaceCode").PerformClick();
+            Assert.Empty(Dismiss(() => Ctl<Button>(f, "btnReplaceCode").PerformClick()));
 
             string answer = f.CodeControl.Text.Replace("\r\n", "\n").Replace("\n", "\r\n");
-            Assert.Contains("As Double\r\n    ' geprüft\r\n    Dim rate As Double", answer);
-            Assert.Equal("Option Explicit\r\n\r\n\r\n" + answer + "\r\n\r\nPrivate Sub Greet()\r\n    MsgBox \"Hallo\"\r\nEnd Sub", h.Code("Module1"));
-            Assert.False(h.Vbe.ActiveVBProject.VBComponents["Module1"].Saved);
+            Assert.Contains("\r\n    ' geprüft\r\n", answer);
+            Assert.Equal(before + answer + after, h.Code(module));
+            Assert.False(h.Vbe.ActiveVBProject.VBComponents[module].Saved);
         });
 
         [Fact]

@@ -233,13 +233,13 @@ namespace NetOffice.VBIDEApi
             }
         }
 
-        /// <summary>Inserts the text (one line per line break) before line; CountOfLines + 1 appends.</summary>
+        /// <summary>Inserts the text (one line per line break) before line; a line past the end appends.</summary>
         public void InsertLines(int line, string code)
         {
             lock (L)
             {
-                CheckLine(line, L.Count + 1);
-                L.InsertRange(line - 1, Regex.Split(code ?? "", "\r\n|\r|\n"));
+                CheckLine(line, int.MaxValue);
+                L.InsertRange(Math.Min(line - 1, L.Count), Regex.Split(code ?? "", "\r\n|\r|\n"));
             }
             Changed();
         }
